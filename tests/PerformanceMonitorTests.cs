@@ -132,5 +132,43 @@ namespace Tests
 
             Assert.Equal(75, Start().GetMemoryUsage());
         }
+        [Theory]
+        [InlineData("GpuNvidia")]
+        [InlineData("GpuAti")]
+        public void GetGpuUsageReadsTheGpuCoreLoadAtEachCall(string hardwareType)
+        {
+            machine.Write("sensors.txt", "Processor;Cpu;Load;GPU Core;80", "Graphics;" + hardwareType + ";Load;GPU Core;37.2");
+            PerformanceMonitor monitor = Start();
+
+            Assert.Equal(38, monitor.GetGpuUsage());
+
+            machine.Write("sensors.txt", "Processor;Cpu;Load;GPU Core;80", "Graphics;" + hardwareType + ";Load;GPU Core;55");
+            Assert.Equal(55, monitor.GetGpuUsage());
+
+            machine.Write("sensors.txt", "Processor;Cpu;Load;GPU Core;80", "Graphics;" + hardwareType + ";Load;GPU Core;");
+            Assert.Equal(-600, monitor.GetGpuUsage());
+        }
+
+        [Fact]
+        public void GetDiskIoLoadingLimitsTheDiskTimeTo100()
+        {
+            SetCounter("LogicalDisk", "% Disk Time", "_Total", 150);
+
+            Assert.Equal(100, Start().GetDiskIoLoading());
+        }
+
+        [Fact]
+        public void GetCpuUsageSeesBusyWork()
+        {
+            PerformanceMonitor monitor = Start();
+            monitor.GetCpuUsage();
+
+            Stopwatch busy = Stopwatch.StartNew();
+            while (busy.ElapsedMilliseconds < 500)
+            {
+            }
+
+            Assert.True(monitor.GetCpuUsage() > 0);
+        }
     }
 }

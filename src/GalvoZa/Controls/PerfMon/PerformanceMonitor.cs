@@ -221,6 +221,8 @@ namespace GalvoZa.Controls.PerfMon
 
             NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(NetworkChange_NetworkAddressChanged);
 
+            NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
+
             ObjectQuery winquery = new ObjectQuery("SELECT * FROM Win32_OperatingSystem");
 
             ManagementObjectSearcher searcherCPUMemory = new ManagementObjectSearcher(winquery);
