@@ -40,7 +40,7 @@ namespace Tests
         }
 
         [Fact]
-        public void UpdateAllReadsTemperaturesAndFanSpeedsInTheChosenUnit()
+        public void UpdateAllReadsTemperaturesAndFanSpeedsInTheChosenUnitOrNotAvailable()
         {
             machine.WriteRows("CPU", 0, 47);
             machine.WriteRows("VGA", 0, 45);
@@ -64,16 +64,6 @@ namespace Tests
 
             Assert.Equal("116.6 ℉", monitor.CpuTemperature);
             Assert.Equal("113 ℉", monitor.GpuTemperature);
-        }
-
-        [Fact]
-        public void UpdateAllGivesNotAvailableForRawZeroOr255AndZeroRpmForStoppedFans()
-        {
-            machine.WriteRows("CPU", 0, 47);
-            machine.WriteRows("VGA", 0, 45);
-            machine.WriteRows("AP", 0, 0, 160, 0, 192, 0, 0, 0);
-            PerformanceMonitor monitor = Start();
-            monitor.UpdateAll();
 
             machine.WriteRows("CPU", 0, 255);
             machine.WriteRows("VGA", 0, 0);
