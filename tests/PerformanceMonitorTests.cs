@@ -76,6 +76,12 @@ namespace Tests
             Assert.Equal(0, monitor.GpuTemperature_int);
             Assert.Equal("0 RPM", monitor.CpuFanSpeed);
             Assert.Equal("0 RPM", monitor.GpuFanSpeed);
+
+            machine.Delete("root/wmi/PELRAVEL_AP.txt");
+            monitor.UpdateAll();
+
+            Assert.Equal("N/A", monitor.CpuFanSpeed);
+            Assert.Equal("N/A", monitor.GpuFanSpeed);
         }
 
         [Theory]

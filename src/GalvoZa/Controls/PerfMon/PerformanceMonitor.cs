@@ -524,7 +524,7 @@ namespace GalvoZa.Controls.PerfMon
                         nItem++;
                     }
 
-                    if ((n_Adapter_Status_1 << 8 & 0x0080) == 0)
+                    if ((n_Adapter_Status_1 & 0x0080) == 0)
                     {// AC plug-in
                         nAdapter = (n_Adapter_Status_1 << 8) + n_Adapter_Status_2;
                         if (!isVortex)
@@ -632,7 +632,7 @@ namespace GalvoZa.Controls.PerfMon
             { }
 
             // This is returned only when the query or parsing throws.
-            return "";
+            return "N/A;N/A";
         }
 
         private string ConvertToCurrentTemperatureUnit(int temperatureInCelsius, bool inCelsiusDegree)
@@ -729,8 +729,10 @@ namespace GalvoZa.Controls.PerfMon
             try
             {
                 String emitInstanceName = "";
-                // All four lists are cleared together. This lets a re-scan replace the old
-                // interfaces instead of appending duplicates.
+                // The old counters are disposed and all four lists are cleared together. This lets
+                // a re-scan replace the old interfaces instead of appending duplicates.
+                ListNetTotalPerformanceCounter_WIFI.ForEach(counter => counter.Dispose());
+                ListNetTotalPerformanceCounter_LAN.ForEach(counter => counter.Dispose());
                 ListNetTotalPerformanceCounter_WIFI.Clear();
                 ListNicWireless.Clear();
                 ListNetTotalPerformanceCounter_LAN.Clear();
