@@ -24,7 +24,7 @@ namespace GalvoZa.Controls.PerfMon
         {
             // The handler is copied to a local first, so a subscriber leaving between the null
             // check and the call cannot cause a NullReferenceException.
-            PropertyChangedEventHandler handler = (PropertyChangedEventHandler)PropertyChanged;
+            PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
             {
                 handler(this, new PropertyChangedEventArgs(propertyName));
@@ -177,7 +177,7 @@ namespace GalvoZa.Controls.PerfMon
                     m_sBuiltInGraphicDisplay = queryObj["Caption"].ToString();
                 }
             }
-            catch (ManagementException e)
+            catch (ManagementException)
             {
             }
 
@@ -211,7 +211,7 @@ namespace GalvoZa.Controls.PerfMon
                 // logical disks.
                 LogicalDiskPerformanceCounter = new PerformanceCounter(PerformanceMonitor.CategoryName_LogicalDisk, "% Disk Time", PerformanceMonitor.InstanceName_CPU);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Runs lodctr /R to rebuild the counter registry.
                 rebuildPerformanceCounter();
@@ -376,7 +376,7 @@ namespace GalvoZa.Controls.PerfMon
 
                     foreach (var sensorItem in item.Sensors)
                     {
-                        sensor = (Sensor)sensorItem;
+                        sensor = sensorItem;
 
                         if (sensor.SensorType == SensorType.Load && sensor.Name.Equals("GPU Core"))
                         {
@@ -531,7 +531,7 @@ namespace GalvoZa.Controls.PerfMon
                         {
                             // For example, with nAdapter = 331: 331 / 331 * 10 * 19.5 = 195,
                             // giving "195 W". At 250 W or more the result is "AC".
-                            value = (double)nAdapter / 331d * 10d * ADAPTER_WATT;
+                            value = nAdapter / 331d * 10d * ADAPTER_WATT;
                             if (value < 250)
                                 return (int)value + " W";
                             else
