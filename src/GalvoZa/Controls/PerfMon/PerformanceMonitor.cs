@@ -469,7 +469,6 @@ namespace GalvoZa.Controls.PerfMon
 
             try
             {
-                nItem = 0;
                 int nBattery_Gauge_Status = 0;
                 foreach (ManagementObject queryObj in SearcherPower.Get())
                 {
@@ -568,7 +567,6 @@ namespace GalvoZa.Controls.PerfMon
 
             try
             {
-                nItem = 0;
                 // These stay 0 when both RPM bytes are 0, so a stopped fan reports "0 RPM", not
                 // "N/A".
                 int n_RPM_1 = 0, n_RPM_2 = 0, tempFanSpeed = 0, finalValue = 0;
@@ -654,7 +652,6 @@ namespace GalvoZa.Controls.PerfMon
 
             try
             {
-                nItem = 0;
                 int nVGA;
                 foreach (ManagementObject queryObj in SearcherVGA.Get())
                 {
@@ -695,7 +692,6 @@ namespace GalvoZa.Controls.PerfMon
 
             try
             {
-                nItem = 0;
                 int nCPU;
                 foreach (ManagementObject queryObj in SearcherCPU.Get())
                 {
