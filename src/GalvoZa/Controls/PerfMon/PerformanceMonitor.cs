@@ -39,8 +39,8 @@ namespace GalvoZa.Controls.PerfMon
 
         private const string CounterName_CPU = "% Processor Time";
 
-        // this is for the overall CPU percentage 
-        private const string InstanceName_CPU = "_Total";
+        // the instance that totals all processors (and, for LogicalDisk, all logical disks)
+        private const string InstanceName_Total = "_Total";
 
         private const string CategoryName_Memory = "Memory";
 
@@ -201,7 +201,7 @@ namespace GalvoZa.Controls.PerfMon
             // set, the network lists stay empty.
             try
             {
-                cpuPerformanceCounter = new PerformanceCounter(PerformanceMonitor.CategoryName_CPU, PerformanceMonitor.CounterName_CPU, PerformanceMonitor.InstanceName_CPU);
+                cpuPerformanceCounter = new PerformanceCounter(PerformanceMonitor.CategoryName_CPU, PerformanceMonitor.CounterName_CPU, PerformanceMonitor.InstanceName_Total);
 
                 MemoryPerformanceCounter = new PerformanceCounter(PerformanceMonitor.CategoryName_Memory, PerformanceMonitor.CounterName_Memory);
 
@@ -209,7 +209,7 @@ namespace GalvoZa.Controls.PerfMon
 
                 // The "_Total" instance also exists in LogicalDisk, where it aggregates all
                 // logical disks.
-                LogicalDiskPerformanceCounter = new PerformanceCounter(PerformanceMonitor.CategoryName_LogicalDisk, "% Disk Time", PerformanceMonitor.InstanceName_CPU);
+                LogicalDiskPerformanceCounter = new PerformanceCounter(PerformanceMonitor.CategoryName_LogicalDisk, "% Disk Time", PerformanceMonitor.InstanceName_Total);
             }
             catch (Exception)
             {
@@ -569,7 +569,7 @@ namespace GalvoZa.Controls.PerfMon
             {
                 // These stay 0 when both RPM bytes are 0, so a stopped fan reports "0 RPM", not
                 // "N/A".
-                int n_RPM_1 = 0, n_RPM_2 = 0, tempFanSpeed = 0, finalValue = 0;
+                int n_RPM_1 = 0, n_RPM_2 = 0, cpuFanRpm = 0, gpuFanRpm = 0;
 
                 foreach (ManagementObject queryObj in SearcherAP.Get())
                 {
@@ -585,15 +585,15 @@ namespace GalvoZa.Controls.PerfMon
                         n_RPM_2 = nValue;
 
                         if (n_RPM_2 != 0 || n_RPM_1 != 0)
-                            tempFanSpeed = (int)(60000000 / (((n_RPM_2 << 8) + n_RPM_1) * 2 * 62.5));
+                            cpuFanRpm = (int)(60000000 / (((n_RPM_2 << 8) + n_RPM_1) * 2 * 62.5));
 
-                        if (tempFanSpeed < 0)
+                        if (cpuFanRpm < 0)
                         {
                             tempCpuFanSpeed = "N/A";
                         }
                         else
                         {
-                            tempCpuFanSpeed = tempFanSpeed + " RPM";
+                            tempCpuFanSpeed = cpuFanRpm + " RPM";
                         }
                     }
 
@@ -607,16 +607,16 @@ namespace GalvoZa.Controls.PerfMon
                         n_RPM_2 = nValue;
 
                         if (n_RPM_2 != 0 || n_RPM_1 != 0)
-                            finalValue = (int)(60000000 / (((n_RPM_2 << 8) + n_RPM_1) * 2 * 62.5));
+                            gpuFanRpm = (int)(60000000 / (((n_RPM_2 << 8) + n_RPM_1) * 2 * 62.5));
 
-                        if (finalValue < 0)
+                        if (gpuFanRpm < 0)
                         {
                             tempGpuFanSpeed = "N/A";
                             break;
                         }
                         else
                         {
-                            tempGpuFanSpeed = finalValue + " RPM";
+                            tempGpuFanSpeed = gpuFanRpm + " RPM";
                             break;
                         }
                     }
@@ -724,7 +724,7 @@ namespace GalvoZa.Controls.PerfMon
         {
             try
             {
-                String emitInstanceName = "";
+                String instanceName = "";
                 // The old counters are disposed and all four lists are cleared together. This lets
                 // a re-scan replace the old interfaces instead of appending duplicates.
                 ListNetTotalPerformanceCounter_WIFI.ForEach(counter => counter.Dispose());
@@ -738,23 +738,23 @@ namespace GalvoZa.Controls.PerfMon
 
                 foreach (NetworkInterface networkInterface in NICs)
                 {
-                    emitInstanceName = ConvertToPerformanceCounterInstanceName(networkInterface.Description);
+                    instanceName = ConvertToPerformanceCounterInstanceName(networkInterface.Description);
 
                     // Interfaces without a matching counter instance, and types other than Wi-Fi
                     // and Ethernet, are skipped.
-                    if (instanceNames.Contains(emitInstanceName))
+                    if (instanceNames.Contains(instanceName))
                     {
                         if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
                         {
                             // Each counter is added alongside its interface. Index i of a counter
                             // list always matches index i of its interface list, and the traffic
                             // readers rely on this.
-                            ListNetTotalPerformanceCounter_WIFI.Add(new PerformanceCounter(CategoryName_Network, CounterName_Network_Total, emitInstanceName));
+                            ListNetTotalPerformanceCounter_WIFI.Add(new PerformanceCounter(CategoryName_Network, CounterName_Network_Total, instanceName));
                             ListNicWireless.Add(networkInterface);
                         }
                         else if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
                         {
-                            ListNetTotalPerformanceCounter_LAN.Add(new PerformanceCounter(CategoryName_Network, CounterName_Network_Total, emitInstanceName));
+                            ListNetTotalPerformanceCounter_LAN.Add(new PerformanceCounter(CategoryName_Network, CounterName_Network_Total, instanceName));
                             ListNicEthernet.Add(networkInterface);
                         }
                     }
