@@ -39,7 +39,7 @@ namespace GalvoZa.Controls.PerfMon
 
         private const string CounterName_CPU = "% Processor Time";
 
-        // the instance that totals all processors (and, for LogicalDisk, all logical disks)
+        // the instance that totals all processors, for the overall CPU percentage
         private const string InstanceName_Total = "_Total";
 
         private const string CategoryName_Memory = "Memory";
@@ -201,15 +201,15 @@ namespace GalvoZa.Controls.PerfMon
             // set, the network lists stay empty.
             try
             {
-                cpuPerformanceCounter = new PerformanceCounter(PerformanceMonitor.CategoryName_CPU, PerformanceMonitor.CounterName_CPU, PerformanceMonitor.InstanceName_Total);
+                cpuPerformanceCounter = new PerformanceCounter(CategoryName_CPU, CounterName_CPU, InstanceName_Total);
 
-                MemoryPerformanceCounter = new PerformanceCounter(PerformanceMonitor.CategoryName_Memory, PerformanceMonitor.CounterName_Memory);
+                MemoryPerformanceCounter = new PerformanceCounter(CategoryName_Memory, CounterName_Memory);
 
-                m_PerformanceCounterCategory = new PerformanceCounterCategory(PerformanceMonitor.CategoryName_Network);
+                m_PerformanceCounterCategory = new PerformanceCounterCategory(CategoryName_Network);
 
                 // The "_Total" instance also exists in LogicalDisk, where it aggregates all
                 // logical disks.
-                LogicalDiskPerformanceCounter = new PerformanceCounter(PerformanceMonitor.CategoryName_LogicalDisk, "% Disk Time", PerformanceMonitor.InstanceName_Total);
+                LogicalDiskPerformanceCounter = new PerformanceCounter(CategoryName_LogicalDisk, "% Disk Time", InstanceName_Total);
             }
             catch (Exception)
             {
