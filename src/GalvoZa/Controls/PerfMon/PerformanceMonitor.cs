@@ -354,8 +354,6 @@ namespace GalvoZa.Controls.PerfMon
 
         public int GetGpuUsage()
         {
-            ISensor sensor;
-
             try
             {
                 foreach (IHardware item in m_computer.Hardware)
@@ -374,10 +372,8 @@ namespace GalvoZa.Controls.PerfMon
                         subhardware.Update();
                     }
 
-                    foreach (var sensorItem in item.Sensors)
+                    foreach (ISensor sensor in item.Sensors)
                     {
-                        sensor = sensorItem;
-
                         if (sensor.SensorType == SensorType.Load && sensor.Name.Equals("GPU Core"))
                         {
                             // A sensor with no reading yields -600 here rather than 0.
